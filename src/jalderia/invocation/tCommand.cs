@@ -1,0 +1,17 @@
+using System;
+using System.Runtime.InteropServices;
+using jalderia.core;
+
+namespace jalderia.invocation
+{
+	/// <summary>
+	/// This struct has the same field layout as tResponse and is filled in by native code.
+	/// </summary>
+	public struct tCommand
+	{
+		public Guid iidIterface;
+		public uint piidMethod;
+		public uint dwPrototype;
+		public Int32 hrResult;
+	}
+}

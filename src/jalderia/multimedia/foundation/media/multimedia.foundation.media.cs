@@ -1,0 +1,3 @@
+namespace jalderia.multimedia.foundation.media
+{
+}

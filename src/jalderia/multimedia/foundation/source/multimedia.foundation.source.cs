@@ -1,0 +1,6 @@
+using jalderia.core;
+using Interop.Core;
+
+namespace jalderia.multimedia.foundation.source
+{
+}
