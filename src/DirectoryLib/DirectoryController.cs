@@ -1,4 +1,6 @@
 using Interop.Core;
+using JalderiaResult = Interop.Core.Base;
+using tState = jalderia.system.tLifecycle.tStates;
 using Interop.Host;
 using System;
 using System.Collections.Generic;

@@ -87,7 +87,7 @@ namespace DirectoryLib
             ICommandEncoder encoder = Host.Default.CreateCommandEncoder();
             {
                 Guid controllerId = DeviceControllerKeys.ID;
-                int hr = encoder.BeginCommand(ref controllerId, (uint)JalderiaDeviceControllerCommandId.JALDERIA_DEVICE_CONTROLLER_COMMAND_ID_ACTIVATE);
+                int hr = encoder.BeginCommand(ref controllerId, DeviceControllerKeys.cmdActivate);
                 Base.ThrowFailed(hr);
 
                 IEnvelopeEncoder envEncoder = (IEnvelopeEncoder)encoder;
@@ -126,7 +126,7 @@ namespace DirectoryLib
             ICommandEncoder encoder = Host.Default.CreateCommandEncoder();
             {
                 Guid recorderId = DeviceRecorderKeys.ID;
-                int hr = encoder.BeginCommand(ref recorderId, (uint)JalderiaDeviceRecorderCommandId.JALDERIA_DEVICE_RECORDER_COMMAND_ID_RECORDFILE);
+                int hr = encoder.BeginCommand(ref recorderId, DeviceRecorderKeys.cmdRecordingStart);
                 Base.ThrowFailed(hr);
 
                 IEnvelopeEncoder envEncoder = ((IEnvelopeEncoder)encoder);
@@ -157,7 +157,7 @@ namespace DirectoryLib
             ICommandEncoder encoder = Host.Default.CreateCommandEncoder();
             {
                 Guid recorderId = DeviceRecorderKeys.ID;
-                int hr = encoder.BeginCommand(ref recorderId, (uint)JalderiaDeviceRecorderCommandId.JALDERIA_DEVICE_RECORDER_COMMAND_ID_STOPRECORDING);
+                int hr = encoder.BeginCommand(ref recorderId, DeviceRecorderKeys.cmdRecordingStop);
                 Base.ThrowFailed(hr);
 
                 hr = encoder.EndCommand();
@@ -182,7 +182,7 @@ namespace DirectoryLib
             ICommandEncoder encoder = Host.Default.CreateCommandEncoder();
             {
                 Guid controllerId = DeviceControllerKeys.ID;
-                int hr = encoder.BeginCommand(ref controllerId, (uint)JalderiaDeviceControllerCommandId.JALDERIA_DEVICE_CONTROLLER_COMMAND_ID_DEACTIVATE);
+                int hr = encoder.BeginCommand(ref controllerId, DeviceControllerKeys.cmdDeactivate);
                 Base.ThrowFailed(hr);
 
                 hr = encoder.EndCommand();
@@ -219,7 +219,7 @@ namespace DirectoryLib
 
             //Read the device details from its attributes
             IAttributes attributes = (IAttributes)baseInterface;
-            int count = attributes.AttributeCount();
+            int count = (int)attributes.AttributeCount();
 
             {
                 //Class
@@ -283,7 +283,7 @@ namespace DirectoryLib
 
             //Use the first stream of the source
             IMediaSource mediaSource = (IMediaSource)baseInterface;
-            int streamCount = mediaSource.StreamCount();
+            int streamCount = (int)mediaSource.StreamCount();
             IMediaStream mediaStream;
             hr = mediaSource.GetStream(0, out mediaStream);
             Base.ThrowFailed(hr);
@@ -308,7 +308,7 @@ namespace DirectoryLib
             ICommandEncoder encoder = Host.Default.CreateCommandEncoder();
             {
                 Guid controllerId = DeviceControllerKeys.ID;
-                int hr = encoder.BeginCommand(ref controllerId, (uint)JalderiaDeviceControllerCommandId.JALDERIA_DEVICE_CONTROLLER_COMMAND_ID_SELECTFORMAT);
+                int hr = encoder.BeginCommand(ref controllerId, DeviceControllerKeys.cmdSelectFormat);
                 Base.ThrowFailed(hr);
 
                 IEnvelopeEncoder envEncoder = (IEnvelopeEncoder)encoder;

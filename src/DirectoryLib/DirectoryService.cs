@@ -8,6 +8,7 @@ using jalderia.concurrency;
 using jalderia.multimedia.foundation.core;
 using System.Collections.ObjectModel;
 using Interop.Core;
+using JalderiaResult = Interop.Core.Base;
 
 namespace DirectoryLib
 {

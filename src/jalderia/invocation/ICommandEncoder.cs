@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Security;
 using jalderia.core;
 using Interop.Core;
 using jalderia.concurrency;
