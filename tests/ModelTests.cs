@@ -7,8 +7,6 @@ using DirectoryLib.Model;
 using jalderia.multimedia.foundation.core;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace DirectoryLib.Tests
 {
     public class ModelTests
