@@ -87,7 +87,7 @@ static const GUID SUBTYPE_NV12 = {0x3231564E, 0x0000, 0x0010, {0x80, 0x00, 0x00,
 static const GUID SUBTYPE_PCM = {0x00000001, 0x0000, 0x0010, {0x80, 0x00, 0x00, 0xAA, 0x00, 0x38, 0x9B, 0x71}};
 enum { VT_UI4 = 19, VT_UI8 = 21, VT_CLSID = 72 };
 
-enum tStates : uint32_t { sOffline = 0x0000, sInitialized = 0x0002, sStopped = 0x0003, sStarted = 0x0005, sTerminated = 0x0006 };
+enum tStates : uint32_t { sOffline = 0x0000, sInitialized = 0x0002, sStopped = 0x0003, sPaused = 0x0004, sStarted = 0x0005, sTerminated = 0x0006 };
 enum tCommands : uint32_t { cInitialize = 0, cStart = 1, cStop = 2, cPause = 3, cTerminate = 4, cNoop = 5 };
 enum tAction : uint32_t { Added = 0, Removed = 1 };
 enum tEnlistAction : uint32_t { Observe = 0, IterateObserve = 1, Iterate = 2 };
@@ -893,7 +893,7 @@ public:
         case cInitialize: this->state = sInitialized; break;
         case cStart: this->state = sStarted; break;
         case cStop: this->state = sStopped; break;
-        case cPause: this->state = 0x0004; break;
+        case cPause: this->state = sPaused; break;
         case cTerminate: this->state = sTerminated; break;
         case cNoop: break;
         default: hr = E_INVALIDARG; break;
