@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using DirectoryLib.Model;
 using jalderia.concurrency;
+using jalderia.invocation;
 using jalderia.multimedia.foundation.core;
 using Interop.Core;
 using Xunit;
@@ -63,6 +64,19 @@ namespace DirectoryLib.Tests
                 if (evt == tMediaStreamEvents.Sample) Samples++;
                 return Base.S_OK;
             }
+        }
+
+        // An active device whose command target refuses every command.
+        class RefusingDevice : DirectoryDevice, ICommandTarget
+        {
+            public RefusingDevice()
+            {
+                _target = this;
+                IsActive = true;
+            }
+
+            public int BeginCommand(ICommandEnvelope envelope, IAsyncCallback pAsyncCallback, IntPtr pState) { return Base.E_UNEXPECTED; }
+            public int EndCommand(IResult result, out IResponseEnvelope response) { response = null; return Base.E_UNEXPECTED; }
         }
 
         [Fact]
@@ -140,6 +154,9 @@ namespace DirectoryLib.Tests
 
                 string missingFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "x.rec");
                 Assert.Throws<DirectoryNotFoundException>(() => Call(done => camera._BeginStartRecording(missingFolder, done), camera._EndStartRecording));
+
+                // A target that refuses to post the command is reported at once.
+                Assert.Throws<COMException>(() => new RefusingDevice()._BeginStartRecording(path, result => { throw new InvalidOperationException(); }));
             }
             finally
             {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Interop.Core;
 using Interop.Host;
 using jalderia.core;
@@ -67,6 +68,11 @@ namespace DirectoryLib.Tests
             Assert.Equal(0, host.Unplug("multimedia://device/usb-camera-9"));
             Assert.DoesNotContain(plugged, service.Devices);
             Assert.Equal(2, service.Devices.Count);
+
+            // A lookup while the notification thread adds and removes devices sees no half-changed list.
+            Thread plugging = new Thread(() => { for (int i = 0; i < 2000; i++) { host.Plug(PluggedCamera); host.Unplug("multimedia://device/usb-camera-9"); } });
+            plugging.Start();
+            while (plugging.IsAlive) Assert.Null(service.GetDevice("multimedia://device/none"));
         }
 
         [Fact]

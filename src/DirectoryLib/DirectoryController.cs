@@ -117,11 +117,14 @@ namespace DirectoryLib
             });
 
 
-            int hrBegin = _control.BeginCommand(cmd, callback, System.IntPtr.Zero);
-            Base.ThrowFailed(hrBegin);
+            using (_complete)
+            {
+                int hrBegin = _control.BeginCommand(cmd, callback, System.IntPtr.Zero);
+                Base.ThrowFailed(hrBegin);
 
-            //Wait forever if necessary
-            _complete.WaitOne();
+                //Wait forever if necessary
+                _complete.WaitOne();
+            }
 
             if (commandCallback != null)
             {
@@ -191,7 +194,7 @@ namespace DirectoryLib
             });
 
             //Defect...
-            hr = service.BeginDefect(this, false, null, System.IntPtr.Zero);
+            hr = service.BeginDefect(this, false, callback, System.IntPtr.Zero);
             Base.ThrowFailed(hr);
         }
 
@@ -256,16 +259,16 @@ namespace DirectoryLib
             tState state = item.GetState();
 
             //Only multimedia devices are passed on; the clients filter the rest
-            if (deviceEvent != null)
+            DeviceNotificationDelegate handler = deviceEvent;
+            if (handler != null)
             {
-                // RelativeOrAbsolute allows a relative identity; reading Scheme on a relative Uri
-                // throws InvalidOperationException.
-                Uri deviceIdentityParsed =
-                    new Uri(deviceIdentity, System.UriKind.RelativeOrAbsolute);
+                // An identity that is relative or no valid URI is filtered out like any other.
+                Uri deviceIdentityParsed;
+                if (!Uri.TryCreate(deviceIdentity, System.UriKind.Absolute, out deviceIdentityParsed)) return (int)JalderiaResult.S_OK;
                 // Only identities with scheme "multimedia" and host "device" reach subscribers.
                 if ("multimedia" != deviceIdentityParsed.Scheme) return (int)JalderiaResult.S_OK;
                 if ("device" != deviceIdentityParsed.Host) return (int)JalderiaResult.S_OK;
-                deviceEvent(new DeviceNotificationEventArgs(deviceIdentity, action, item));
+                handler(new DeviceNotificationEventArgs(deviceIdentity, action, item));
             }
 
             return (int)JalderiaResult.S_OK;

@@ -139,10 +139,8 @@ namespace DirectoryLib
 
             //Set this command to execute against the right directory resource....
             ICommandEnvelope env = (ICommandEnvelope)encoder;
-            // Unlike Activate, the begin result is not checked here, so a failure to post the
-            // command goes unreported.
             int hrExec = _target.BeginCommand(env, new JalderiaAsyncCallback(fnComplete), IntPtr.Zero);
-
+            Base.ThrowFailed(hrExec);
         }
 
         public void _EndStartRecording(IResult result)
@@ -167,7 +165,7 @@ namespace DirectoryLib
             //Set this command to execute against the right directory resource....
             ICommandEnvelope env = (ICommandEnvelope)encoder;
             int hrExec = _target.BeginCommand(env, new JalderiaAsyncCallback(fnComplete), IntPtr.Zero);
-
+            Base.ThrowFailed(hrExec);
         }
 
         public void _EndStopRecording(IResult result)
@@ -325,6 +323,7 @@ namespace DirectoryLib
             //Set this command to execute against the right directory resource....
             ICommandEnvelope env = (ICommandEnvelope)encoder;
             int hrExec = _target.BeginCommand(env, new JalderiaAsyncCallback(fnComplete), IntPtr.Zero);
+            Base.ThrowFailed(hrExec);
         }
 
         public void _EndSelectFormat(IResult result)

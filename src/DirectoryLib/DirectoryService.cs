@@ -116,6 +116,7 @@ namespace DirectoryLib
             }
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public IMediaEventStream GetStream(string id)
         {
             DirectoryDevice _device = this._devices.Where(x => x.Id == id).FirstOrDefault();
@@ -125,6 +126,7 @@ namespace DirectoryLib
             return null;
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public DirectoryDevice GetDevice(string id)
         {
             // An id that looks Base64-encoded is decoded before lookup; an id that merely happens
@@ -139,6 +141,7 @@ namespace DirectoryLib
             return _device;
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private void AddDevice(string id, IDirectoryResource source)
         {
             // A repeated Added notification for an id already listed is ignored. The check uses
@@ -156,6 +159,7 @@ namespace DirectoryLib
 
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private void RemoveDevice(string deviceIdentity)
         {
             DirectoryDevice _device = this._devices.Where(x => x.Id == deviceIdentity).FirstOrDefault();
