@@ -1,10 +1,12 @@
 /*
  * Stand-in for Windows' Kernel32 loader calls, the three that Interop.Core.LibraryImport makes:
  * LoadLibrary, GetProcAddress and GetLastError, over dlopen/dlsym. Built as libKernel32.so beside
- * the assemblies, where Mono finds DllImport("Kernel32"). FreeLibrary is never called.
+ * the assemblies, where Mono finds DllImport("Kernel32"). FreeLibrary is never called. An error
+ * is also left in errno, where Mono keeps the last error of a SetLastError call.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
+#include <errno.h>
 #include <stdlib.h>
 #include <string.h>
 #include <unistd.h>
@@ -33,7 +35,7 @@ static void own_folder(char *out, size_t size)
 void *LoadLibrary(const char *lib)
 {
     if (!lib) {
-        last_error = ERROR_MOD_NOT_FOUND;
+        errno = last_error = ERROR_MOD_NOT_FOUND;
         return NULL;
     }
     /* Windows takes backslashes as separators. */
@@ -57,7 +59,7 @@ void *LoadLibrary(const char *lib)
             handle = dlopen(path, RTLD_NOW);
     }
     if (!handle)
-        last_error = ERROR_MOD_NOT_FOUND;
+        errno = last_error = ERROR_MOD_NOT_FOUND;
     return handle;
 }
 
@@ -65,7 +67,7 @@ void *GetProcAddress(void *handle, const char *name)
 {
     void *fn = handle && name ? dlsym(handle, name) : NULL;
     if (!fn)
-        last_error = ERROR_PROC_NOT_FOUND;
+        errno = last_error = ERROR_PROC_NOT_FOUND;
     return fn;
 }
 

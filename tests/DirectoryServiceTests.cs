@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Interop.Core;
 using Interop.Host;
@@ -129,6 +130,17 @@ namespace DirectoryLib.Tests
             Assert.Equal(0, Attributes.LookupAttribute(attributes, Attributes.KEY_IDENTITY, out value));
             Assert.Equal(Camera, value);
             Assert.NotEqual(0, Attributes.LookupAttribute(attributes, Guid.NewGuid(), out value));
+
+            // A string is read no further than its cbValue bytes, whether or not a terminator ends them.
+            GCHandle unterminated = GCHandle.Alloc("ABCD".ToCharArray(), GCHandleType.Pinned);
+            try
+            {
+                Assert.Equal("AB", Attributes.Convert(Attributes.TYPE_STRING, 4, unterminated.AddrOfPinnedObject()));
+            }
+            finally
+            {
+                unterminated.Free();
+            }
         }
     }
 }

@@ -22,9 +22,10 @@ namespace jalderia.core
         public static Guid KEY_NAME = new Guid("6c26656c-ece2-4d29-a2b4-694ecf0a5687");
 
         /// <summary>
-        /// Dispatches on the type GUID: a string is read from pValue as null-terminated UTF-16 and
-        /// a GUID is copied out as a 16-byte struct, while any other type throws ArgumentException,
-        /// so callers get an exception rather than an HRESULT for unsupported types.
+        /// Dispatches on the type GUID: a string is read from pValue as UTF-16 up to its first null
+        /// within cbValue bytes and a GUID is copied out as a 16-byte struct, while any other type
+        /// throws ArgumentException, so callers get an exception rather than an HRESULT for
+        /// unsupported types.
         /// </summary>
         public static object Convert(
             Guid type,
@@ -32,7 +33,7 @@ namespace jalderia.core
             IntPtr pValue)
         {
             if (TYPE_STRING == type) {
-                return Marshal.PtrToStringUni(pValue);
+                return Marshal.PtrToStringUni(pValue, (int)(cbValue / 2)).Split('\0')[0];
             } else if (TYPE_GUID == type) {
                 return Marshal.PtrToStructure(pValue, typeof(System.Guid));
             }
@@ -115,7 +116,7 @@ namespace Interop.Core
     public class Base : IDisposable
     {
         public const int S_OK = 0;
-        public const int S_FALSE = 0;
+        public const int S_FALSE = 1;
         public const int E_UNEXPECTED = unchecked((int)0x8000FFFF);
 
         protected Library _dll;
@@ -268,17 +269,17 @@ namespace Interop.Core
 
         protected void ThrowLastError()
         {
-            uint err = GetLastError();
+            uint err = (uint)Marshal.GetLastWin32Error();
             throw new LibraryImport.Exception(err);
         }
 
-        [DllImport(@"Kernel32", EntryPoint = "LoadLibrary")]
+        [DllImport(@"Kernel32", EntryPoint = "LoadLibrary", SetLastError = true)]
         protected static extern IntPtr LoadLibrary(string lib);
 
         [DllImport(@"Kernel32", EntryPoint = "FreeLibrary")]
         protected static extern bool FreeLibrary(IntPtr handle);
 
-        [DllImport(@"Kernel32", EntryPoint = "GetProcAddress", CharSet = CharSet.Ansi)]
+        [DllImport(@"Kernel32", EntryPoint = "GetProcAddress", CharSet = CharSet.Ansi, SetLastError = true)]
         protected static extern IntPtr GetProcAddress(IntPtr handle, string name);
 
         [DllImport(@"Kernel32", EntryPoint = "GetLastError")]
