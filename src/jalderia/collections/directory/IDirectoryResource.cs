@@ -27,7 +27,7 @@ namespace jalderia.collections.directory
 		/// Retrieves Item's Identity String
 		/// </summary>
 		[PreserveSig]
-		[return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "jalderia.collections.directory.MyMarshal")]
+		[return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "jalderia.collections.directory.StringRef")]
 		string GetIdentity();
 
 		/// <summary>

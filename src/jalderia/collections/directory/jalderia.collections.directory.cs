@@ -66,7 +66,7 @@ public static class Base64Helper
 
 namespace jalderia.collections.directory
 {
-    public class MyMarshal : ICustomMarshaler
+    public class StringRef : ICustomMarshaler
     {
 
         public void CleanUpManagedData(object ManagedObj)
@@ -107,7 +107,7 @@ namespace jalderia.collections.directory
         /// <returns></returns>
         public static ICustomMarshaler GetInstance(string s)
         {
-            return new MyMarshal();
+            return new StringRef();
         }
     }
 }
