@@ -71,12 +71,12 @@ namespace DirectoryLib
         /// </summary>
         protected void _Initialize()
         {
-            BaseInterface liteControl;
+            BaseInterface controller;
 
-            int hr = _bootstrapper.GetController(out liteControl);
+            int hr = _bootstrapper.GetController(out controller);
             Base.ThrowFailed(hr);
 
-            _control = (IServiceControl)liteControl;
+            _control = (IServiceControl)controller;
 
             //Then we need to get the directory....
             hr = _bootstrapper.GetDirectory(out _directory);

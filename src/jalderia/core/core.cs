@@ -316,11 +316,11 @@ namespace Interop.Core
                 //load attributes    
                 System.Object[] attrs = fi.GetCustomAttributes(typeof(LibraryImportAttribute), true);
 
-                foreach(LibraryImportAttribute archi in attrs)
+                foreach(LibraryImportAttribute importAttribute in attrs)
                 {
                     // A missing export throws from inside the loop, which leaves fields already
                     // assigned in place and the remaining ones null.
-                    _AssignFunction(o, fi, archi.Name);
+                    _AssignFunction(o, fi, importAttribute.Name);
                 }
             }
         }
@@ -334,8 +334,8 @@ namespace Interop.Core
             }
             // The field's declared type must be a delegate type that matches the export's
             // signature, because the delegate is built from that type.
-            Delegate dig = Marshal.GetDelegateForFunctionPointer(fn, fi.FieldType);
-            fi.SetValue(o, dig);
+            Delegate function = Marshal.GetDelegateForFunctionPointer(fn, fi.FieldType);
+            fi.SetValue(o, function);
         }
 
         #endregion

@@ -84,12 +84,12 @@ namespace jalderia.invocation
                     // The buffer is sized from the header and pinned with fixed so that native
                     // code writes the payload straight into it; the array keeps this size even if
                     // GetPayload changes cbSection.
-                    byte[] x = new byte[header.cbSection];
-                    fixed (byte* p = x) {
+                    byte[] payload = new byte[header.cbSection];
+                    fixed (byte* p = payload) {
                         hr = envelope.GetPayload(ref cursor, ref header.cbSection, p);
                         Interop.Core.Base.ThrowFailed(hr);
                     }
-                    return x;
+                    return payload;
                 }
 
                 hr = envelope.MoveNext(ref cursor);
