@@ -9,7 +9,7 @@ namespace jalderia.invocation
 	/// </summary>
 	public struct tResponse
 	{
-		public Guid iidIterface;
+		public Guid iidInterface;
 		public uint piidMethod;
 		public uint dwPrototype;
 		public Int32 hrResult;
