@@ -62,7 +62,7 @@ namespace jalderia.core
 
             // Any nonzero result, including a positive success code, is returned as-is and obj
             // stays null.
-            if (0 != hr) {
+            if (Interop.Core.Base.S_OK != hr) {
                 return hr;
             }
 
@@ -93,7 +93,7 @@ namespace jalderia.core
                 out cbValue,
                 out pValue);
 
-            if (0 != hr) {
+            if (Interop.Core.Base.S_OK != hr) {
                 return hr;
             }
 
