@@ -264,14 +264,14 @@ namespace DirectoryLib
             {
                 // An identity that is relative or no valid URI is filtered out like any other.
                 Uri deviceIdentityParsed;
-                if (!Uri.TryCreate(deviceIdentity, System.UriKind.Absolute, out deviceIdentityParsed)) return (int)JalderiaResult.S_OK;
+                if (!Uri.TryCreate(deviceIdentity, System.UriKind.Absolute, out deviceIdentityParsed)) return JalderiaResult.S_OK;
                 // Only identities with scheme "multimedia" and host "device" reach subscribers.
-                if ("multimedia" != deviceIdentityParsed.Scheme) return (int)JalderiaResult.S_OK;
-                if ("device" != deviceIdentityParsed.Host) return (int)JalderiaResult.S_OK;
+                if ("multimedia" != deviceIdentityParsed.Scheme) return JalderiaResult.S_OK;
+                if ("device" != deviceIdentityParsed.Host) return JalderiaResult.S_OK;
                 handler(new DeviceNotificationEventArgs(deviceIdentity, action, item));
             }
 
-            return (int)JalderiaResult.S_OK;
+            return JalderiaResult.S_OK;
         }
 
 

@@ -129,7 +129,7 @@ namespace DirectoryLib
                 int hr = encoder.BeginCommand(ref recorderId, DeviceRecorderKeys.cmdRecordingStart);
                 Base.ThrowFailed(hr);
 
-                IEnvelopeEncoder envEncoder = ((IEnvelopeEncoder)encoder);
+                IEnvelopeEncoder envEncoder = (IEnvelopeEncoder)encoder;
                 //Write the path and file name
                 envEncoder.WriteWStr(pathAndFile);
 

@@ -13,11 +13,8 @@ namespace DirectoryLib.Model
         public AspectRatio(UInt64 aspect)
         {
 
-            UInt32 nominator = (UInt32)(aspect >> 32);
-            UInt32 denominator = (UInt32)(aspect);
-
-            _horizontal = nominator;
-            _vertical = denominator;
+            _horizontal = (UInt32)(aspect >> 32);
+            _vertical = (UInt32)(aspect);
         }
 
         public UInt32 Horizontal

@@ -186,12 +186,12 @@ namespace DirectoryLib.Model
             jalderia.multimedia.foundation.core.MediaType.Attribute _numChannels;
             _attributes.TryGetValue(jalderia.multimedia.foundation.core.MediaTypeAttributeId.MF_MT_AUDIO_NUM_CHANNELS, out _numChannels);
             // Convert.ToInt16 throws OverflowException for values above 32767 instead of wrapping.
-            WaveFormat.Channels = (short)Convert.ToInt16(_numChannels.@var.data);
+            WaveFormat.Channels = Convert.ToInt16(_numChannels.@var.data);
 
 
             jalderia.multimedia.foundation.core.MediaType.Attribute _blockAlignment;
             _attributes.TryGetValue(jalderia.multimedia.foundation.core.MediaTypeAttributeId.MF_MT_AUDIO_BLOCK_ALIGNMENT, out _blockAlignment);
-            WaveFormat.BlockAlign = (short)Convert.ToInt16(_blockAlignment.@var.data);
+            WaveFormat.BlockAlign = Convert.ToInt16(_blockAlignment.@var.data);
 
             jalderia.multimedia.foundation.core.MediaType.Attribute _avgBytesPerSecond;
             _attributes.TryGetValue(jalderia.multimedia.foundation.core.MediaTypeAttributeId.MF_MT_AUDIO_AVG_BYTES_PER_SECOND, out _avgBytesPerSecond);

@@ -29,7 +29,7 @@ namespace DirectoryLib.Model
         {
             // A zero denominator throws DivideByZeroException, also from the packed constructor
             // when the low 32 bits are 0.
-            this._rate = Math.Round(decimal.Divide((decimal)_numerator, (decimal)_denominator),2);
+            this._rate = Math.Round(decimal.Divide(_numerator, _denominator),2);
         }
 
         //frame per second, rounded to two places.

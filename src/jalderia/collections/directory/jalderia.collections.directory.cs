@@ -20,8 +20,7 @@ public static class Base64Helper
         // The UTF-8 bytes are what gets encoded, so "AB" becomes the bytes 0x41 0x42 and the
         // result "QUI="; a null argument throws from GetBytes.
         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(data);
-        string encodedText = Convert.ToBase64String(bytes);
-        return encodedText;
+        return Convert.ToBase64String(bytes);
     }
 
     /// <summary>
@@ -34,8 +33,7 @@ public static class Base64Helper
         // Invalid Base64 throws FormatException here, while bytes that are not valid UTF-8 are
         // replaced by GetString rather than rejected.
         byte[] outputb = Convert.FromBase64String(base64String);
-        string orgStr = System.Text.Encoding.UTF8.GetString(outputb, 0, outputb.Length);
-        return orgStr;
+        return System.Text.Encoding.UTF8.GetString(outputb, 0, outputb.Length);
     }
 
     public static bool IsEncoded(string str)
