@@ -41,11 +41,11 @@ namespace DirectoryLib
                 do
                 {
                     compareEvent = inlineEvent;
-                    DeviceNotificationDelegate newEvnt =
+                    DeviceNotificationDelegate newEvent =
                         (DeviceNotificationDelegate)System.Delegate.Combine(compareEvent, value);
                     inlineEvent =
                         System.Threading.Interlocked.CompareExchange(
-                            ref deviceEvent, newEvnt, compareEvent);
+                            ref deviceEvent, newEvent, compareEvent);
                 } while (inlineEvent != compareEvent);
             }
             remove
@@ -55,11 +55,11 @@ namespace DirectoryLib
                 do
                 {
                     compareEvent = inlineEvent;
-                    DeviceNotificationDelegate newEvnt =
+                    DeviceNotificationDelegate newEvent =
                         (DeviceNotificationDelegate)System.Delegate.Remove(compareEvent, value);
                     inlineEvent =
                         System.Threading.Interlocked.CompareExchange(
-                        ref deviceEvent, newEvnt, compareEvent);
+                        ref deviceEvent, newEvent, compareEvent);
                 } while (inlineEvent != compareEvent);
             }
         }
